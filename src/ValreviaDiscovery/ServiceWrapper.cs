@@ -36,7 +36,7 @@ namespace ValreviaDiscovery
     /// connects at the first call and raises a CommunicationException for each of these, after which
     /// the channel is Faulted. A TimeoutException that took the whole operation timeout stays one.
     /// </summary>
-    public class SessionChannel<T> : RealProxy, IRemotingTypeInfo
+    internal class SessionChannel<T> : RealProxy, IRemotingTypeInfo
     {
         private readonly ChannelFactory<T> factory;
         private T channel;
