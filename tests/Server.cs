@@ -3,6 +3,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using AppServer;
+using Xunit;
+
+// Mono's configuration system is not thread-safe, and each test class opens hosts of its own.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace KNmAacumBD.Tests
 {
