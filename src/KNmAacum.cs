@@ -41,12 +41,7 @@ namespace KNmAacumBD
                 OleRetVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (OleRetVal == null) return DBNull.Value; return OleRetVal;
             }
-            catch (TimeoutException cout2)
-            {
-                InicializaServer();
-                OleRetVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (OleRetVal == null) return DBNull.Value; return OleRetVal;
-            }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -286,15 +281,7 @@ namespace KNmAacumBD
                 pDataOUT = pDataTmp;
                 return x;
             }
-            catch (TimeoutException ex) 
-            {
-                InicializaServer();
-                object[] aParams = (object[])pDataIN;
-                object[] pDataTmp;
-                int x = com.EjecutarSQL(aParams, out pDataTmp, out pStError);
-                pDataOUT = pDataTmp;
-                return x;
-            }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
  

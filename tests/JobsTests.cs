@@ -64,7 +64,7 @@ namespace KNmAacumBD.Tests
         }
 
         [Fact]
-        public void AS_ApplyUpdates_keeps_the_delta_and_hands_a_null_result_back_as_DBNull()
+        public void AS_ApplyUpdates_keeps_the_delta_hands_a_null_result_back_as_DBNull_and_applies_it_once()
         {
             using (KNmAacum client = server.Connect("ana"))
             {
@@ -74,7 +74,13 @@ namespace KNmAacumBD.Tests
                 Assert.Equal("clients", client.AS_GetProviderNames());
                 Assert.Equal(new object[] { "r1", "r2" }, client.AS_GetRecords("clients", -1, out count, 0, "", ref parameters, ref owner));
                 Assert.Equal(2, count);
+                server.Replies.Delay(client, "AS_ApplyUpdates");
+                COMException ex = Assert.Throws<COMException>(() => client.AS_ApplyUpdates("clients", new object[] { "r3" }, 0, out count, ref owner));
+                server.Replies.Action = null;
+                Assert.StartsWith("System.TimeoutException", ex.Message);
+                Assert.Equal(1, server.Replies.Requests);
             }
+            server.Restart();
         }
 
         [Fact]
@@ -148,12 +154,20 @@ namespace KNmAacumBD.Tests
         }
 
         [Fact]
-        public void EjecutarSQL_returns_the_rows()
+        public void EjecutarSQL_returns_the_rows_and_runs_a_timed_out_statement_once()
         {
             using (KNmAacum client = server.Connect("ana"))
+            {
                 Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
-            Assert.Equal(new object[] { null, new object[] { "SELECT 1" } }, data);
-            Assert.Equal("", error);
+                Assert.Equal(new object[] { null, new object[] { "SELECT 1" } }, data);
+                Assert.Equal("", error);
+                server.Replies.Delay(client, "EjecutarSQL");
+                COMException ex = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "DELETE" }, out data, out error));
+                server.Replies.Action = null;
+                Assert.StartsWith("System.TimeoutException", ex.Message);
+                Assert.Equal(1, server.Replies.Requests);
+            }
+            server.Restart();
         }
     }
 }

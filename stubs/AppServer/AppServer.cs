@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using KNmAacumBD.ServiceReference;
 using ValreviaDiscovery;
 
@@ -15,9 +16,10 @@ namespace AppServer
         private string user, company;
         private readonly Dictionary<string, object> deltas = new Dictionary<string, object>();
 
-        public static ServiceHost Open(int port)
+        public static ServiceHost Open(int port, params IServiceBehavior[] behaviors)
         {
             ServiceHost host = new ServiceHost(typeof(AppServerStandIn));
+            foreach (IServiceBehavior behavior in behaviors) host.Description.Behaviors.Add(behavior);
             KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKNmAacumWCF),
                 new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKNmAacumWCF"));
             host.Open();
