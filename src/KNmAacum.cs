@@ -35,7 +35,7 @@ namespace KNmAacumBD
                 if (OleRetVal == null) return DBNull.Value; return OleRetVal;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException cout1)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
                 OleRetVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -72,14 +72,14 @@ namespace KNmAacumBD
                 return OleRetVal;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException cout1)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
                 object OleRetVal = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
                 Params = "";
                 return OleRetVal;
             }
-            catch (TimeoutException cout2)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
                 object OleRetVal = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
@@ -104,7 +104,7 @@ namespace KNmAacumBD
             try
             { return com.AS_DataRequest(ProviderName, aParams); }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException cout1)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, aParams);
@@ -117,7 +117,7 @@ namespace KNmAacumBD
         {
             try { return com.AS_GetProviderNames(); }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException cout1)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -130,7 +130,7 @@ namespace KNmAacumBD
         {
             try { return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException cout1)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -143,7 +143,7 @@ namespace KNmAacumBD
         {
             try { return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException cout1)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
