@@ -17,7 +17,7 @@ namespace KNmAacumBD
     {
         private ServiceReference.IKNmAacumWCF com = null;
         private object g_data_in, g_data_out;
-        private string g_Txterror, g_valueA, g_valueB;
+        private string g_Txterror, g_host, g_port;
         /// <summary>
         /// Shown in place of the exception text when a call fails by timeout or connection loss
         /// without a retry.
@@ -296,7 +296,7 @@ namespace KNmAacumBD
         private void InicializaServer()
         {
             // The stored login output and error text are overwritten by the replay.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror); 
         }
@@ -305,7 +305,7 @@ namespace KNmAacumBD
         {
             // The values are kept so InicializaServer can rebuild the channel after a dropped
             // connection.
-            g_valueA = valueA; g_valueB = valueB;
+            g_host = valueA; g_port = valueB;
             // Every public call goes through this channel, so it stays null until this method
             // runs.
             com = new ServiceWrapper<KNmAacumBD.ServiceReference.IKNmAacumWCF>(valueA, valueB).Channel;

@@ -13,17 +13,17 @@ using System.ServiceModel.Description;
 namespace ValreviaDiscovery
 {
     /// <summary>
-    /// Opens a session channel of contract T over net.tcp to the application server at host valueA,
-    /// port valueB; the endpoint's path is the contract's name.
+    /// Opens a session channel of contract T over net.tcp to the application server at host and port;
+    /// the endpoint's path is the contract's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             KnownTypesBehavior.Apply(factory.Endpoint);
             Channel = (T)new SessionChannel<T>(factory).GetTransparentProxy();
         }
