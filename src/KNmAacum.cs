@@ -170,9 +170,9 @@ namespace KNmAacumBD
                 // the same login after a reconnect.
                 g_data_in = p_data_in;
                 object[] parametros = (object[])p_data_in;
-                object[] p_data_Out;
-                int x = com.ProgramLogin(parametros, out p_data_Out, out p_txtError);
-                p_data_out = p_data_Out;
+                object[] pData;
+                int x = com.ProgramLogin(parametros, out pData, out p_txtError);
+                p_data_out = pData;
                 return x;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
