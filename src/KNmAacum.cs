@@ -239,8 +239,7 @@ namespace KNmAacumBD
             try
             {
                 object[] aParams = (object[])pDataIN;
-                int OleRetVal = com.GenerarRMT(aParams);
-                return OleRetVal;
+                return com.GenerarRMT(aParams);
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
